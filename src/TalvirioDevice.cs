@@ -50,7 +50,7 @@ namespace EvsaRex
             {
                 Method = HttpMethod.Head,
                 RequestUri = new Uri(IPAddr),
-                Version = new Version(2, 1)
+                Version = new Version(2, 0)
             };
             try
             {
