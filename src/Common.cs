@@ -88,9 +88,9 @@ namespace EvsaRex
             PingReply[] result;
             try
             {
-                result = await Task.WhenAll(ipCollection.Select(async (ip) => { return await new Ping().SendPingAsync(ip, timeout: 500); }));
+                result = await Task.WhenAll(ipCollection.Select(async (ip) => { using Ping ping = new Ping(); return await ping.SendPingAsync(ip, timeout: 500); }));
                 await Task.Delay(500);
-                result = await Task.WhenAll(ipCollection.Select(async (ip) => { return await new Ping().SendPingAsync(ip, timeout: 30000); }));
+                result = await Task.WhenAll(ipCollection.Select(async (ip) => { using Ping ping = new Ping(); return await ping.SendPingAsync(ip, timeout: 30000); }));
             }
             catch(Exception ex) {
                 Console.WriteLine(ex);

@@ -36,7 +36,7 @@ namespace EvsaRex
         public async Task<TalvirioDevice> Process(HttpClient client)
         {
             //Check HTTP is online
-            Ping pingSender = new Ping();
+            using Ping pingSender = new Ping();
             // Waits at most 500 ms for a reply. This result is only provisional, because the HEAD
             // request and the XML parse overwrite _isOnline later.
             var pingTask = pingSender.SendPingAsync(_ip ?? "8.8.8.8", 500);
@@ -168,7 +168,7 @@ namespace EvsaRex
             List<string> DownloadFiles = new List<string>();
             DownloadFiles.Add( "module.xml");
             DownloadFiles.Add( "status.xml");
-            DownloadFiles.Add( "setings.xml" );
+            DownloadFiles.Add( "settings.xml" );
 
             // The switch is keyed on the module type, while the folder name above is chosen from
             // the display name, so the two can differ for the same device.
@@ -243,9 +243,8 @@ namespace EvsaRex
                     DownloadFiles.Add("log.csv");
                     break;
                 default:
-                    // Types not listed here get no downloads, even though their device folder has
-                    // already been created above.
-                    return;
+                    // Types not listed here get the common files above.
+                    break;
             }
 
             // iterate files url and target file

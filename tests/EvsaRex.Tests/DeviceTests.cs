@@ -53,12 +53,12 @@ namespace EvsaRex.Tests
         }
 
         [Fact]
-        public async Task SupportedTypeWithoutFileListGetsEmptyFolder()
+        public async Task SupportedTypeWithoutFileListGetsCommonFiles()
         {
             string basefolder = Directory.CreateTempSubdirectory().FullName;
             TalvirioDevice device = new TalvirioDevice("127.0.0.11") { _type = "U261", _name = "U261", _hwid = "1", _position = "B2_S4" };
             await device.DownloadFiles(client, basefolder);
-            Assert.Empty(Files(basefolder, "B2_S4__U261__127.0.0.11__1"));
+            Assert.Equal(new[] { "module.xml", "settings.xml", "status.xml" }, Files(basefolder, "B2_S4__U261__127.0.0.11__1"));
         }
 
         [Fact]
