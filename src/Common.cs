@@ -96,7 +96,7 @@ namespace EvsaRex
                 Console.WriteLine(ex);
                 return new List<string>();
             }
-            return result.ToList().Where((r) => r.Status == IPStatus.Success).ToList().Select((r) => $"{r.Address}").ToList();
+            return result.Where((r) => r.Status == IPStatus.Success).Select((r) => $"{r.Address}").ToList();
         }
 
         public static async Task<List<TalvirioDevice>> GetOnlineDevicesTalvirio(List<string> onlineDevices)

@@ -39,8 +39,7 @@ namespace EvsaRex
             using Ping pingSender = new Ping();
             // Waits at most 500 ms for a reply. This result is only provisional, because the HEAD
             // request and the XML parse overwrite _isOnline later.
-            var pingTask = pingSender.SendPingAsync(_ip ?? "8.8.8.8", 500);
-            var reply = await pingTask;
+            var reply = await pingSender.SendPingAsync(_ip ?? "8.8.8.8", 500);
             _isOnline = reply.Status == IPStatus.Success;
 
             string IPAddr = "http://"+_ip;
