@@ -126,14 +126,14 @@ namespace EvsaRex
 
         public static bool IsZeroConfAllowed()
         {
-            IEnumerable<System.Net.NetworkInformation.NetworkInterface> networkInterfaces = NetworkInterface.GetAllNetworkInterfaces().Where(ni => ni.OperationalStatus == OperationalStatus.Up && ni.NetworkInterfaceType != NetworkInterfaceType.Loopback);
+            IEnumerable<NetworkInterface> networkInterfaces = NetworkInterface.GetAllNetworkInterfaces().Where(ni => ni.OperationalStatus == OperationalStatus.Up && ni.NetworkInterfaceType != NetworkInterfaceType.Loopback);
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
                 foreach (var networkInterface in networkInterfaces)
                 {
                     if (networkInterface.Supports(NetworkInterfaceComponent.IPv4))
                     {
-                        System.Net.NetworkInformation.IPv4InterfaceProperties IPv4 = networkInterface.GetIPProperties().GetIPv4Properties();
+                        IPv4InterfaceProperties IPv4 = networkInterface.GetIPProperties().GetIPv4Properties();
                         if (IPv4 != null)
                         {
                             if (IPv4.IsAutomaticPrivateAddressingActive && IPv4.IsAutomaticPrivateAddressingEnabled)
