@@ -23,11 +23,11 @@ namespace EvsaRex
         public static string GetSubnetRange()
         {
             string ip = "";
-            string r = "\\b(22[0-3]|2[01][0-9]|[1]+[0-9][0-9]?)\\.(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\\.(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)";
+            string pattern = "\\b(22[0-3]|2[01][0-9]|[1]+[0-9][0-9]?)\\.(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\\.(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)";
             while (ip == "")
             {
                 Console.Write("Enter first three bytes of IP-range (like 192.168.1.): ");
-                Match m = Regex.Match(Console.ReadLine() ?? "", r);
+                Match m = Regex.Match(Console.ReadLine() ?? "", pattern);
                 if(m.Success) { ip = m.Value; }
             }
             return ip;
@@ -36,11 +36,11 @@ namespace EvsaRex
         public static string GetSingleIP()
         {
             string ip = "";
-            string r = "\\b(22[0-3]|2[01][0-9]|[1]+[0-9][0-9]?)\\.(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\\.(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\\.(?:25[0-4]|2[0-4][0-9]|[01]?[0-9][0-9]?)";
+            string pattern = "\\b(22[0-3]|2[01][0-9]|[1]+[0-9][0-9]?)\\.(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\\.(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\\.(?:25[0-4]|2[0-4][0-9]|[01]?[0-9][0-9]?)";
             while (ip == "")
             {
                 Console.Write("Enter IP:\t");
-                Match m = Regex.Match(Console.ReadLine() ?? "", r);
+                Match m = Regex.Match(Console.ReadLine() ?? "", pattern);
                 if (m.Success) { ip = m.Value; }
             }
             return ip;
@@ -49,12 +49,12 @@ namespace EvsaRex
         public static bool Confirm(string title)
         {
             Console.Write($"{title} [y/n] : ");
-            ConsoleKey r;
+            ConsoleKey key;
             do
             {
-                r = Console.ReadKey(intercept: true).Key;
-            } while (r != ConsoleKey.Y && r != ConsoleKey.N && r != ConsoleKey.Enter);
-            switch (r)
+                key = Console.ReadKey(intercept: true).Key;
+            } while (key != ConsoleKey.Y && key != ConsoleKey.N && key != ConsoleKey.Enter);
+            switch (key)
             {
                 case ConsoleKey.N:
                     {
